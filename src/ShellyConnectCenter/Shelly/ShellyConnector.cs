@@ -298,6 +298,7 @@ namespace ShellyConnector
                             httpClient.DefaultRequestHeaders.Clear();
                             httpClient.DefaultRequestHeaders.Add("Authorization", authHeader2);
                             
+                            HTTP_Req = $"http://{_ip}:{_port}/relay/{realyIndex}?turn={onOffState}{timerParam}";
                             response1 = httpClient.GetAsync(HTTP_Req).Result;
                             resultContent = response1.Content.ReadAsStringAsync().Result;
                             LogMessage($"Segunda tentativa para relé {realyIndex}: {onOffState}, Resposta: {resultContent}");
