@@ -40,7 +40,7 @@ namespace ShellyHost
                     Console.WriteLine($"CheckConnection: {connector.CheckConnection()}");
                     break;
                 case "users":
-                    Console.WriteLine($"GetAllUserInfo: {connector.GetAllUserInfo(false, false, false).Rows.Count} utilizadores");
+                    Console.WriteLine($"GetAllUserInfo: {connector.GetAllUserInfo(false, false, false).Rows.Count} usuários");
                     break;
                 default:
                     Console.WriteLine("Comando desconhecido: " + args[4]);

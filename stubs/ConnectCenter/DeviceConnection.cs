@@ -59,7 +59,7 @@ namespace DeviceConnections
             switch (_lastError)
             {
                 case LastError.ERR_DEVICE_CONNECTION:
-                    return "Erro de ligação ao dispositivo";
+                    return "Erro de conexão com o dispositivo";
                 case LastError.ERR_SOCKET_ERROR:
                     return "Erro de comunicação (socket) com o dispositivo";
                 case LastError.ERR_UNKNOWN_COMMAND_BLOCK:

@@ -101,7 +101,7 @@ namespace ShellyStandIn
                 {
                     relay.Set(false, 0);
                 }
-                return Answer(context, 200, new { ok = true }, $"reinício n.º {Reboots}, relés desligados");
+                return Answer(context, 200, new { ok = true }, $"reinicialização #{Reboots}, relés desligados");
             }
             if (path.StartsWith("/relay/") && int.TryParse(path.Substring(7), out var index) && index >= 0 && index < Relays.Length)
             {
