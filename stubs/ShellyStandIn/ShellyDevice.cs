@@ -127,9 +127,11 @@ namespace ShellyStandIn
             {
                 return false;
             }
-            var fields = Regex.Matches(header, "(\\w+)=(?:\"([^\"]*)\"|([^\\s,]*))")
-                .GroupBy(match => match.Groups[1].Value)
-                .ToDictionary(group => group.Key, group => group.Last().Groups[2].Success ? group.Last().Groups[2].Value : group.Last().Groups[3].Value);
+            var fields = new Dictionary<string, string>();
+            foreach (Match match in Regex.Matches(header, "(\\w+)=(?:\"([^\"]*)\"|([^\\s,]*))"))
+            {
+                fields[match.Groups[1].Value] = match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value;
+            }
             var target = context.Features.Get<IHttpRequestFeature>().RawTarget;
             var nonce = fields.GetValueOrDefault("nonce") ?? "";
             if (fields.GetValueOrDefault("username") != _user || fields.GetValueOrDefault("realm") != DeviceId
