@@ -249,16 +249,16 @@ namespace ShellyConnector
             }
         }
 
-        private bool OpenRelay(int realyIndex, bool openOrClose, bool manualOpen, int time)
+        private bool OpenRelay(int relayIndex, bool openOrClose, bool manualOpen, int time)
         {
             try
             {
-                realyIndex = (realyIndex > 0) ? realyIndex - 1 : 0;
+                relayIndex = (relayIndex > 0) ? relayIndex - 1 : 0;
 
                 var onOffState = openOrClose ? "on" : "off";
                 var timerParam = manualOpen ? string.Empty : $"&timer={time}";
 
-                HTTP_Req = $"http://{_ip}:{_port}/relay/{realyIndex}?turn={onOffState}{timerParam}";
+                HTTP_Req = $"http://{_ip}:{_port}/relay/{relayIndex}?turn={onOffState}{timerParam}";
 
                 LogMessage(HTTP_Req);
                 using (var httpClient = new HttpClient())
@@ -269,9 +269,9 @@ namespace ShellyConnector
                         var ncHex = _nc.ToString("D8");
                         var cnonce = Guid.NewGuid().ToString("N").Substring(0, 8);
                         var ha1 = CalculateSHA256Hash($"{_communicationLogin}:{_realm}:{_communicationPassword}");
-                        var ha2 = CalculateSHA256Hash($"GET:/relay/{realyIndex}?turn={onOffState}{timerParam}");
+                        var ha2 = CalculateSHA256Hash($"GET:/relay/{relayIndex}?turn={onOffState}{timerParam}");
                         var response = CalculateSHA256Hash($"{ha1}:{_nonce}:{ncHex}:{cnonce}:{_qop}:{ha2}");
-                        var authHeader = $"Digest username=\"{_communicationLogin}\", realm=\"{_realm}\", nonce=\"{_nonce}\", uri=\"/relay/{realyIndex}?turn={onOffState}{timerParam}\", algorithm={_algorithm}, qop={_qop}, nc={ncHex}, cnonce=\"{cnonce}\", response=\"{response}\"";
+                        var authHeader = $"Digest username=\"{_communicationLogin}\", realm=\"{_realm}\", nonce=\"{_nonce}\", uri=\"/relay/{relayIndex}?turn={onOffState}{timerParam}\", algorithm={_algorithm}, qop={_qop}, nc={ncHex}, cnonce=\"{cnonce}\", response=\"{response}\"";
                         httpClient.DefaultRequestHeaders.Add("Authorization", authHeader);
                         _nc++;
                     }
@@ -279,7 +279,7 @@ namespace ShellyConnector
                     httpClient.Timeout = TimeSpan.FromSeconds(5);
                     var response1 = httpClient.GetAsync(HTTP_Req).Result;
                     var resultContent = response1.Content.ReadAsStringAsync().Result;
-                    LogMessage($"Comando enviado para relé {realyIndex}: {onOffState}, Resposta: {resultContent}");
+                    LogMessage($"Comando enviado para relé {relayIndex}: {onOffState}, Resposta: {resultContent}");
 
                     if (!response1.IsSuccessStatusCode)
                     {
@@ -292,16 +292,16 @@ namespace ShellyConnector
                             var ncHex2 = _nc.ToString("D8");
                             var cnonce2 = Guid.NewGuid().ToString("N").Substring(0, 8);
                             var ha12 = CalculateSHA256Hash($"{_communicationLogin}:{_realm}:{_communicationPassword}");
-                            var ha22 = CalculateSHA256Hash($"GET:/relay/{realyIndex}?turn={onOffState}{timerParam}");
+                            var ha22 = CalculateSHA256Hash($"GET:/relay/{relayIndex}?turn={onOffState}{timerParam}");
                             var response2 = CalculateSHA256Hash($"{ha12}:{_nonce}:{ncHex2}:{cnonce2}:{_qop}:{ha22}");
-                            var authHeader2 = $"Digest username=\"{_communicationLogin}\", realm=\"{_realm}\", nonce=\"{_nonce}\", uri=\"/relay/{realyIndex}?turn={onOffState}{timerParam}\", algorithm={_algorithm}, qop={_qop}, nc={ncHex2}, cnonce=\"{cnonce2}\", response=\"{response2}\"";
+                            var authHeader2 = $"Digest username=\"{_communicationLogin}\", realm=\"{_realm}\", nonce=\"{_nonce}\", uri=\"/relay/{relayIndex}?turn={onOffState}{timerParam}\", algorithm={_algorithm}, qop={_qop}, nc={ncHex2}, cnonce=\"{cnonce2}\", response=\"{response2}\"";
                             httpClient.DefaultRequestHeaders.Clear();
                             httpClient.DefaultRequestHeaders.Add("Authorization", authHeader2);
                             
-                            HTTP_Req = $"http://{_ip}:{_port}/relay/{realyIndex}?turn={onOffState}{timerParam}";
+                            HTTP_Req = $"http://{_ip}:{_port}/relay/{relayIndex}?turn={onOffState}{timerParam}";
                             response1 = httpClient.GetAsync(HTTP_Req).Result;
                             resultContent = response1.Content.ReadAsStringAsync().Result;
-                            LogMessage($"Segunda tentativa para relé {realyIndex}: {onOffState}, Resposta: {resultContent}");
+                            LogMessage($"Segunda tentativa para relé {relayIndex}: {onOffState}, Resposta: {resultContent}");
                             
                             _nc++;
                         }
@@ -316,7 +316,7 @@ namespace ShellyConnector
             }
             catch (Exception ex)
             {
-                LogMessage($"Erro ao acionar relé {realyIndex}: {ex.Message}", ex);
+                LogMessage($"Erro ao acionar relé {relayIndex}: {ex.Message}", ex);
                 return false;
             }
         }
