@@ -329,8 +329,6 @@ namespace ShellyConnector
                 
                 int toggleAfterSeconds = manualOpen ? 0 : time; // Se manualOpen for true, o relé permanece aberto indefinidamente
                 
-                bool relayState = openOrClose;
-                
                 HTTP_Req = $"https://{_ip}/v2/devices/api/set/switch?auth_key={_communicationPassword}";
                 
                 using (var httpClient = new HttpClient())
@@ -341,7 +339,7 @@ namespace ShellyConnector
                     var cloudRequestBody = $@"{{
                         ""id"": ""{_communicationLogin}"",
                         ""channel"": {relayIndex},
-                        ""on"": {relayState.ToString().ToLower()}{(toggleAfterSeconds > 0 ? $@",
+                        ""on"": {openOrClose.ToString().ToLower()}{(toggleAfterSeconds > 0 ? $@",
                 ""toggle_after"": {toggleAfterSeconds}" : "")}
                     }}";
                     
@@ -349,7 +347,7 @@ namespace ShellyConnector
                     var response = httpClient.PostAsync(HTTP_Req, content).Result;
                     var resultContent = response.Content.ReadAsStringAsync().Result;
                     
-                    LogMessage($"Comando enviado para relé {relayIndex} via Cloud: on={relayState}, toggle_after={toggleAfterSeconds}, Resposta: {resultContent}");
+                    LogMessage($"Comando enviado para relé {relayIndex} via Cloud: on={openOrClose}, toggle_after={toggleAfterSeconds}, Resposta: {resultContent}");
                     
                     return response.IsSuccessStatusCode;
                 }
